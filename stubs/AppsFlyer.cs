@@ -8,7 +8,7 @@ public static class AppsFlyer
 {
     public static string appsFlyerKey { get; private set; }
     public static string appID { get; private set; }
-    public static bool isDebug { get; private set; }
+    private static bool isDebug;
 
     public static void setAppsFlyerKey(string key)
     {
