@@ -156,6 +156,13 @@ public class SandboxAdsManager : MonoBehaviour
 
         WWW www = new WWW(adsUrl + adsSettingManager.GetSetting().banner_name);
         yield return www;
+
+        // On error the callback never fires, so the state stays BannerLoading and no ad shows.
+        if (www.error != null)
+        {
+            Debug.Log("ERROR: " + www.error);
+            yield break;
+        }
         www.LoadImageIntoTexture(bannerTexture);
 
         bannerAds = Sprite.Create(bannerTexture, new Rect(0, 0, bannerTexture.width, bannerTexture.height), Vector2.zero);

@@ -69,8 +69,8 @@ public class SandboxAdsProgressManager : MonoBehaviour
         // If ad was closed
         if (progressData.closedAds.Find(a => a == adsSetting.id) != null)
         {
-            //If this day past
-            if (progressData.TimeOfAdShowing.Day != GetCurrentDay())
+            //If this day past, also when the day number is the same in a later month
+            if (progressData.TimeOfAdShowing.Day != GetCurrentDay() || progressData.TimeOfAdShowing < System.DateTime.Today)
                 return adsSetting;
 
             return null;

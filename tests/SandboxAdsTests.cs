@@ -90,13 +90,20 @@ public class SandboxAdsTests
     }
 
     [Fact]
-    public void OnlineStartWithoutSettingsStaysLoadingAndShowsNothing()
+    public void OnlineStartWithoutSettingsOrBannerStaysLoadingAndShowsNothing()
     {
         using AdsServer server = new AdsServer();
 
         SandboxAdsManager manager = Start(server.url);
 
         Assert.Equal(SandboxAdsManager.State.SettingsLoading, manager.state);
+        Assert.False(ShowAdsAfterMainScenes(3));
+
+        // The banner's request gets the server's 404 page.
+        server.files["settings.json"] = Encoding.UTF8.GetBytes("{\"settings\":[{\"id\":\"remote\",\"banner_name\":\"remote.png\"}]}");
+        manager = Start(server.url);
+
+        Assert.Equal(SandboxAdsManager.State.BannerLoading, manager.state);
         Assert.False(ShowAdsAfterMainScenes(3));
     }
 
