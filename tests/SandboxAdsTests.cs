@@ -23,6 +23,11 @@ public class SandboxAdsTests
     /// </summary>
     private static readonly byte[] ServerBanner = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAMAAAACCAIAAAASFvFNAAAAC0lEQVR42mNgwAQAABQAAe5aaQkAAAAASUVORK5CYII=");
 
+    /// <summary>
+    /// An ad list of one ad whose banner is remote.png.
+    /// </summary>
+    private static readonly byte[] ServerSettings = Encoding.UTF8.GetBytes("{\"settings\":[{\"id\":\"remote\",\"banner_name\":\"remote.png\"}]}");
+
     private static SandboxAdsManager Start(string adsUrl = null, bool newPlayer = true, string bundleId = OwnBundleId)
     {
         SandboxAdsManager.instance = null;
@@ -79,7 +84,7 @@ public class SandboxAdsTests
     public void OnlineStartLoadsAdListAndBannerFromServer()
     {
         using AdsServer server = new AdsServer();
-        server.files["settings.json"] = Encoding.UTF8.GetBytes("{\"settings\":[{\"id\":\"remote\",\"banner_name\":\"remote.png\"}]}");
+        server.files["settings.json"] = ServerSettings;
         server.files["remote.png"] = ServerBanner;
 
         SandboxAdsManager manager = Start(server.url);
@@ -100,7 +105,7 @@ public class SandboxAdsTests
         Assert.False(ShowAdsAfterMainScenes(3));
 
         // The banner's request gets the server's 404 page.
-        server.files["settings.json"] = Encoding.UTF8.GetBytes("{\"settings\":[{\"id\":\"remote\",\"banner_name\":\"remote.png\"}]}");
+        server.files["settings.json"] = ServerSettings;
         manager = Start(server.url);
 
         Assert.Equal(SandboxAdsManager.State.BannerLoading, manager.state);
