@@ -41,7 +41,7 @@ public class SandboxAdsManager : MonoBehaviour
         SandboxAdsManager adsManager = Resources.Load<SandboxAdsManager>("SandBoxAds");
         // Awake runs inside Instantiate, so instance is already set when LoadSettings starts. The
         // copy has no parent because DontDestroyOnLoad requires a root object.
-        adsManager = Instantiate(adsManager, null) as SandboxAdsManager;
+        adsManager = Instantiate(adsManager, null);
         // Null makes the progress manager read saved progress from PlayerPrefs on first use.
         adsManager.progressManager.progressData = null;
 
