@@ -36,7 +36,7 @@ public class SandboxAdsBanner : MonoBehaviour
     private void ExitAction()
     {
         CloseBanner();
-        SandboxAdsManager.instance.progressManager.MarkAdAsCloses(bannerData.settings);
+        SandboxAdsManager.instance.progressManager.MarkAdAsClosed(bannerData.settings);
     }
 
     private void ClickBannerAction()

@@ -126,7 +126,7 @@ public class SandboxAdsProgressManager : MonoBehaviour
     /// Mark that banner closed.
     /// </summary>
     /// <param name="adsSetting"></param>
-    public void MarkAdAsCloses(SandboxAdsSetting adsSetting)
+    public void MarkAdAsClosed(SandboxAdsSetting adsSetting)
     {
         if (progressData.closedAds.Find(a => a == adsSetting.id) == null)
             progressData.closedAds.Add(adsSetting.id);
