@@ -25,7 +25,7 @@ public class SandboxAdsRemoteSettingsManager : MonoBehaviour
 
     /// <summary>
     /// Load settings for ads.
-    /// After successfull ads - call action. onSettingLoaded
+    /// After successful loading - call action onSettingLoaded.
     /// </summary>
     /// <param name="onSettingLoaded"></param>
     public void LoadSettings(Action onSettingLoaded)
@@ -55,7 +55,7 @@ public class SandboxAdsRemoteSettingsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Loading ads config from local resoures.
+    /// Loading ads config from local resources.
     /// Calling when this.isOffline == true.
     /// </summary>
     private void LoadSettingFromResources()
@@ -67,8 +67,8 @@ public class SandboxAdsRemoteSettingsManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Parse object SandboxAdsSettings from la son.
-    /// If compaley successfull - start loading images.
+    /// Parse object SandboxAdsSettings from json.
+    /// If completely successful - start loading images.
     /// </summary>
     /// <param name="jsonString"></param>
     private void Processjson(string jsonString)
@@ -76,7 +76,7 @@ public class SandboxAdsRemoteSettingsManager : MonoBehaviour
         SandboxAdsSettings adsSettings = JsonUtility.FromJson<SandboxAdsSettings>(jsonString);
         adsSetting = adsSettings.settings;
 
-        //Setting of ads in current applicatiopn;
+        //Setting of ads in current application
         SandboxAdsSetting currentAdSetting = null;
 
         appBundleId = Application.bundleIdentifier;

@@ -12,7 +12,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each job through the ads as the example joins them.
+/// The ads as a game uses them, set up as the example sets them up.
 /// </summary>
 public class SandboxAdsTests
 {
